@@ -346,7 +346,7 @@ namespace Com.VelneLia.AudioServer.UI
         widgetResume.IsVisible = false;
         manifestTree.IsVisible = false;
       }
-      else if (ConnectionState.Initialize == connection.State)
+      else if (ConnectionState.Initializing == connection.State)
       {
         progressBar.IsVisible = false;
         widgetForget.IsVisible = false;
@@ -423,7 +423,7 @@ namespace Com.VelneLia.AudioServer.UI
       {
         RenderClosed();
       }
-      else if (ConnectionState.Initialize == connection.State)
+      else if (ConnectionState.Initializing == connection.State)
       {
         RenderInitializing();
       }
@@ -523,14 +523,14 @@ namespace Com.VelneLia.AudioServer.UI
 
     private void OnRenderTitleWidget(object sender, EventArgs e)
     {
-      Graphics2D graphics = widgetForget.Graphics;
+      Graphics2D graphics = widgetTitle.Graphics;
       graphics.Brush = brushBlack;
       graphics.Brush.Opacity = 1f;
       graphics.Text = "Device " + DeviceId;
       graphics.TextFormat = textFormatTitle;
       graphics.TextFormat.ParagraphAlignment = ParagraphAlignment.Center;
       graphics.TextFormat.TextAlignment = TextAlignment.Leading;
-      graphics.DrawText(widgetForget.ClientBounds);
+      graphics.DrawText(widgetTitle.ClientBounds);
     }
 
     private void RenderCenteredText(string text)

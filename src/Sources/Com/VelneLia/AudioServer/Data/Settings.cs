@@ -50,7 +50,7 @@ namespace Com.VelneLia.AudioServer.Data
 
                 XmlDocument document = new XmlDocument();
                 document.XmlResolver = null;
-                document.Load(Settings.SettingsPath);
+                document.LoadXml(File.ReadAllText(Settings.SettingsPath));
 
                 XmlNode manifestNode = document.SelectSingleNode(
                     "Settings/Manifest");
