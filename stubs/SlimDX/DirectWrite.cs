@@ -3,7 +3,10 @@
 // Server calls, drawing with System.Drawing so that it runs under Mono. This
 // file holds the SlimDX.DirectWrite namespace.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Text;
+using System.Linq;
 
 namespace SlimDX.DirectWrite
 {
@@ -38,13 +41,15 @@ namespace SlimDX.DirectWrite
         public TextFormat(Factory factory, string familyName, FontWeight fontWeight, FontStyle fontStyle, float fontSize)
         {
             var style = (fontWeight >= FontWeight.Bold ? System.Drawing.FontStyle.Bold : 0) | (fontStyle == FontStyle.Italic ? System.Drawing.FontStyle.Italic : 0);
-            Font = new Font(familyName, fontSize, style, GraphicsUnit.Pixel);
-            if (!string.Equals(Font.FontFamily.Name, familyName, StringComparison.OrdinalIgnoreCase))
-            {
-                Font.Dispose();
-                Font = new Font("Nimbus Sans Narrow", fontSize, style, GraphicsUnit.Pixel);
-            }
+            Font = new Font(Installed.Contains(familyName) ? familyName : "Nimbus Sans Narrow", fontSize, style, GraphicsUnit.Pixel);
         }
+
+        /// <summary>
+        /// The installed families, read once: libgdiplus shares a family between
+        /// the fonts made in it, so neither a family nor a font is released here.
+        /// </summary>
+        private static readonly HashSet<string> Installed = new HashSet<string>(
+            new InstalledFontCollection().Families.Select(family => family.Name), StringComparer.OrdinalIgnoreCase);
 
         public TextAlignment TextAlignment { get; set; }
 
@@ -52,7 +57,6 @@ namespace SlimDX.DirectWrite
 
         internal Font Font { get; private set; }
 
-        public override void Dispose() { Font.Dispose(); }
     }
 
     /// <summary>A text measured in a format.</summary>

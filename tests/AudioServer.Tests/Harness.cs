@@ -29,7 +29,7 @@ namespace Com.VelneLia.AudioServer.Tests
                     "</Devices></Settings>");
             }
             foreach (var track in new[] { "t1", "t2" }) File.WriteAllBytes(Path.Combine(Folder, "Tracks", track + ".mp3"), Audio(track));
-            var info = new ProcessStartInfo("mono", "\"" + typeof(Program).Assembly.Location + "\" " + string.Join(" ", args)) { UseShellExecute = false };
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AudioServer.exe") + "\" " + string.Join(" ", args)) { UseShellExecute = false };
             info.EnvironmentVariables["XDG_CONFIG_HOME"] = Home;
             process = Process.Start(info);
         }
@@ -46,7 +46,7 @@ namespace Com.VelneLia.AudioServer.Tests
         public string[] Devices()
         {
             var document = new System.Xml.XmlDocument();
-            document.Load(SettingsPath);
+            document.LoadXml(File.ReadAllText(SettingsPath));
             return document.SelectNodes("Settings/Devices/Device").Cast<System.Xml.XmlElement>().Select(e => e.GetAttribute("Id")).ToArray();
         }
 
@@ -61,9 +61,10 @@ namespace Com.VelneLia.AudioServer.Tests
             return null;
         }
 
-        /// <summary>Clicks at the specified point of the main window's client area (button 1; 4 and 5 turn the wheel).</summary>
-        public static void Click(float x, float y, int button = 1)
+        /// <summary>Clicks at the specified point of the main window's client area (button 1; 4 and 5 turn the wheel, "--repeat N 4" N times).</summary>
+        public static void Click(float x, float y, string button = "1")
         {
+            Thread.Sleep(1200); // as a person would: after the screen shows what the last answer changed
             var geometry = Xdotool("getwindowgeometry --shell " + Window("Cardiac Rehab - Audio Server"));
             int Value(string key) => int.Parse(geometry.Split('\n').First(l => l.StartsWith(key + "=")).Substring(key.Length + 1));
             Xdotool("mousemove " + (Value("X") + (int)x) + " " + (Value("Y") + (int)y) + " click " + button);
@@ -169,14 +170,15 @@ namespace Com.VelneLia.AudioServer.Tests
             return id;
         }
 
-        /// <summary>Answers status polls with the specified status until another command comes; that command.</summary>
+        /// <summary>Answers status polls with the specified status until another command comes (for 12 s at most); that command.</summary>
         public Wire.Reader Next(Action answer)
         {
-            for (var chunk = Read(); ; chunk = Read())
+            for (var end = DateTime.Now.AddSeconds(12); DateTime.Now < end; answer())
             {
+                var chunk = Read();
                 if (chunk?.Name != "COST") return chunk;
-                answer();
             }
+            return null;
         }
 
         public void Stopped() => Send("REST", 80, 60);

@@ -11,7 +11,7 @@ namespace Com.VelneLia.AudioServer.Tests
     public class ServerTests
     {
         /// <summary>Clicks a point of the device panel; a negative x counts from the panel's right.</summary>
-        private static void ClickPanel(float x, float y, int button = 1)
+        private static void ClickPanel(float x, float y, string button = "1")
         {
             var (width, height) = Server.Size();
             var panelWidth = 0.5f * width - 75;
@@ -23,7 +23,7 @@ namespace Com.VelneLia.AudioServer.Tests
         private static void ClickStop() => ClickPanel(-189, 280);
         private static void ClickPause() => ClickPanel(-120, 280);
         private static void ClickResume() => ClickPanel(-52, 280);
-        private static void ClickLesson(int line, int button = 1) => ClickPanel(80, 347 + 25 * line, button);
+        private static void ClickLesson(int line, string button = "1") => ClickPanel(80, 347 + 25 * line, button);
 
         [Fact]
         public void Job2_start_without_settings_shows_the_error_then_ends()
@@ -140,13 +140,13 @@ namespace Com.VelneLia.AudioServer.Tests
                 device.Expect("COST");
                 device.Playing();
                 ClickPause();
-                device.Expect("COPA");
+                Assert.Equal("COPA", device.Next(() => device.Playing())?.Name);
                 device.Playing(state: "REPA");
                 ClickResume();
-                device.Expect("COPA");
+                Assert.Equal("COPA", device.Next(() => device.Playing(state: "REPA"))?.Name);
                 device.Playing();
                 ClickStop();
-                device.Expect("COSP");
+                Assert.Equal("COSP", device.Next(() => device.Playing())?.Name);
                 device.Stopped();
                 ClickStop();
                 device.Expect("COST");
@@ -222,16 +222,16 @@ namespace Com.VelneLia.AudioServer.Tests
                 device.Stopped();
                 ClickPanel(-30, 345);
                 Server.Xdotool("mousedown 1 mousemove_relative 0 600 mouseup 1");
-                ClickLesson(0);
+                ClickPanel(80, -32);
                 var play = device.Next(device.Stopped);
-                Assert.Equal(("COPL", "l15"), (play.Name, play.String()));
+                Assert.Equal(("COPL", "l15", "t2"), (play.Name, play.String(), play.String()));
                 device.Stopped();
-                for (var i = 0; i < 12; i++) ClickLesson(1, 4);
+                ClickLesson(1, "--repeat 12 --delay 50 4");
                 ClickLesson(1);
                 play = device.Next(device.Stopped);
                 Assert.Equal(("COPL", "l1", "t1"), (play.Name, play.String(), play.String()));
                 device.Stopped();
-                ClickLesson(1, 5);
+                ClickLesson(1, "5");
                 ClickLesson(1);
                 play = device.Next(device.Stopped);
                 Assert.NotEqual("l1", play.String());

@@ -19,7 +19,10 @@ namespace Com.VelneLia.AudioServer.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "audioserver-tests-" + Guid.NewGuid().ToString("N")));
         }
 
-        public SettingsTests()
+        public SettingsTests() => Reset();
+
+        /// <summary>Empties the settings folder.</summary>
+        internal static void Reset()
         {
             if (Directory.Exists(Settings.SettingsDirectory)) Directory.Delete(Settings.SettingsDirectory, true);
             Directory.CreateDirectory(Settings.SettingsDirectory);
