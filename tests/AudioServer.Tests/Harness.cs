@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -65,18 +66,17 @@ namespace Com.VelneLia.AudioServer.Tests
         public static void Click(float x, float y, string button = "1")
         {
             Thread.Sleep(1200); // as a person would: after the screen shows what the last answer changed
-            var geometry = Xdotool("getwindowgeometry --shell " + Window("Cardiac Rehab - Audio Server"));
-            int Value(string key) => int.Parse(geometry.Split('\n').First(l => l.StartsWith(key + "=")).Substring(key.Length + 1));
-            Xdotool("mousemove " + (Value("X") + (int)x) + " " + (Value("Y") + (int)y) + " click " + button);
+            var window = Geometry();
+            Xdotool("mousemove " + (window.X + (int)x) + " " + (window.Y + (int)y) + " click " + button);
             Thread.Sleep(300);
         }
 
-        /// <summary>The size of the main window's client area.</summary>
-        public static (float Width, float Height) Size()
+        /// <summary>The main window's place and size.</summary>
+        public static Rectangle Geometry()
         {
-            var geometry = Xdotool("getwindowgeometry --shell " + Window("Cardiac Rehab - Audio Server"));
-            int Value(string key) => int.Parse(geometry.Split('\n').First(l => l.StartsWith(key + "=")).Substring(key.Length + 1));
-            return (Value("WIDTH"), Value("HEIGHT"));
+            var geometry = Xdotool("getwindowgeometry --shell " + Window("Cardiac Rehab - Audio Server")).Split('\n');
+            int Value(string key) => int.Parse(geometry.First(l => l.StartsWith(key + "=")).Substring(key.Length + 1));
+            return new Rectangle(Value("X"), Value("Y"), Value("WIDTH"), Value("HEIGHT"));
         }
 
         public static string Xdotool(string arguments)

@@ -13,13 +13,13 @@ namespace Com.VelneLia.AudioServer.Tests
         /// <summary>Clicks a point of the device panel; a negative x counts from the panel's right.</summary>
         private static void ClickPanel(float x, float y, string button = "1")
         {
-            var (width, height) = Server.Size();
-            var panelWidth = 0.5f * width - 75;
-            Server.Click(0.5f * width + 25 + (x < 0 ? panelWidth + x : x), 113 + (y < 0 ? height - 163 + y : y), button);
+            var window = Server.Geometry();
+            var panelWidth = 0.5f * window.Width - 75;
+            Server.Click(0.5f * window.Width + 25 + (x < 0 ? panelWidth + x : x), 113 + (y < 0 ? window.Height - 163 + y : y), button);
         }
 
         private static void ClickTitle() => ClickPanel(60, 30);
-        private static void ClickForget() => ClickPanel(0.25f * Server.Size().Width - 37, -28);
+        private static void ClickForget() => ClickPanel(0.25f * Server.Geometry().Width - 37, -28);
         private static void ClickStop() => ClickPanel(-189, 280);
         private static void ClickPause() => ClickPanel(-120, 280);
         private static void ClickResume() => ClickPanel(-52, 280);
@@ -202,7 +202,7 @@ namespace Com.VelneLia.AudioServer.Tests
         {
             using (var server = new Server("101 102"))
             {
-                var width = 0.5f * Server.Size().Width - 75;
+                var width = 0.5f * Server.Geometry().Width - 75;
                 var perRow = (int)(width / 100);
                 Server.Click(150 + (width - perRow * 100) / (perRow - 1) + 50, 163);
                 ClickForget();
