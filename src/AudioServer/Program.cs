@@ -176,6 +176,8 @@ namespace Com.VelneLia.AudioServer {
                 Die("This application requires at working screen area of at least 950x728 pixels.");
                 return;
             }
+            // Mono's Application.Run doesn't install the context .NET's does: the listeners' events belong on this thread.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Connections = new Connections();
             connectionListener = new ConnectionListener();
             connectionListener.Connect += new EventHandler<SocketEventArgs>(OnConnectionListenerConnect);
