@@ -104,6 +104,9 @@ namespace Com.VelneLia.AudioServer.Tests
                 device.Playing();
                 device.Expect("COST");
                 Assert.InRange(clock.Elapsed.TotalSeconds, 3.3, 4.6);
+                device.Playing("t1", "l9"); // a lesson the server does not know
+                ClickPause();
+                Assert.Equal("COPA", device.Next(() => device.Playing("t1", "l9"))?.Name);
             }
         }
 

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Xml;
 using Com.VelneLia.AudioServer.Data;
 using Com.VelneLia.AudioServer.IO;
+using Com.VelneLia.AudioServer.Net;
 using Xunit;
 
 namespace Com.VelneLia.AudioServer.Tests
@@ -91,6 +93,25 @@ namespace Com.VelneLia.AudioServer.Tests
             Assert.Equal(PlaybackState.Unknown, unknown.State);
 
             Assert.Throws<AudioServerException>(() => new StatusResponse(new MemoryStream(Wire.Chunk("REST", 101, 60))));
+
+            var split = new StatusResponse(new OneByteStream(Wire.Chunk("REPL", 80, 60, 1000, 4375, "t1", "l1")));
+            Assert.Equal((PlaybackState.Playing, 4375.0), (split.State, split.Duration.TotalMilliseconds));
+        }
+
+        [Fact]
+        public void Connection_on_a_socket_that_is_not_connected_fails_with_its_own_error()
+        {
+            using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+            {
+                Assert.Throws<AudioServerException>(() => new Connection(Manifest(), socket));
+            }
+        }
+
+        /// <summary>A stream that hands over one byte a read, as a network stream may.</summary>
+        private sealed class OneByteStream : MemoryStream
+        {
+            public OneByteStream(byte[] data) : base(data) { }
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 1));
         }
     }
 }

@@ -621,7 +621,7 @@ namespace Com.VelneLia.AudioServer.UI
           string trackListId = connection.Status.TrackListId;
           TrackList trackList = Program.Settings.Manifest.TrackLists.Find(trackListId);
 
-          if (trackList.Count > 1)
+          if (null != trackList && trackList.Count > 1)
           {
             RenderValue(55, connection.TrackListName);
             RenderValue(80, connection.TrackName);

@@ -153,6 +153,7 @@ namespace Com.VelneLia.AudioServer.IO
 		{
 			get
 			{
+				if ( Duration <= TimeSpan.Zero ) return 0f;
 				switch ( State )
 				{
 					case PlaybackState.Paused:

@@ -19,7 +19,7 @@ namespace Com.VelneLia.AudioServer
 
         public float Percent
         {
-            get { return this.Current / this.Total; }
+            get { return (this.Total > 0.0f) ? (this.Current / this.Total) : 0.0f; }
         }
 
         public float Total { get; private set; }

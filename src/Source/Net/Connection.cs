@@ -20,7 +20,7 @@ namespace Com.VelneLia.AudioServer.Net
         private readonly Subject<ConnectionState> state = new Subject<ConnectionState>(ConnectionState.Initializing);
         private readonly Subject<StatusResponse> status = new Subject<StatusResponse>(null);
         private ManualResetEvent joinEvent = new ManualResetEvent(false);
-        private readonly AutoResetEvent wakeEvent;
+        private AutoResetEvent wakeEvent;
         private readonly BackgroundWorker worker;
         private int jobCount;
         private event EventHandler IdChangedEvent;
@@ -220,7 +220,7 @@ namespace Com.VelneLia.AudioServer.Net
         public void Close()
         {
             this.VerifyNotDisposed();
-            if (this.State == ConnectionState.Closed) { return; }
+            if ((this.State == ConnectionState.Closed) || (this.worker == null)) { return; }
             lock (this)
             {
                 this.worker.ProgressChanged -= this.OnWorkerReportedProgress;
@@ -249,6 +249,7 @@ namespace Com.VelneLia.AudioServer.Net
                     this.completed.ForEach(job => Disposable.SafeDispose(ref job));
                     this.completed.Clear();
                     Disposable.SafeDispose(ref this.joinEvent);
+                    Disposable.SafeDispose(ref this.wakeEvent);
                     if (this.joinEvent != null)
                     {
                         this.joinEvent.Close();
@@ -618,7 +619,7 @@ namespace Com.VelneLia.AudioServer.Net
                     try
                     {
                         this.socket = this.Manage(socket);
-                        this.WakeEvent = this.Manage(new AutoResetEvent(false));
+                        this.WakeEvent = new AutoResetEvent(false);
                         var x = new NetworkStream(socket, false) { ReadTimeout = Connection.WorkerContext.NetworkTimeout, WriteTimeout = Connection.WorkerContext.NetworkTimeout };
                         this.streamIn = this.Manage(x);
                         this.streamOut = this.Manage(new BufferedStream(x, socket.SendBufferSize));

@@ -193,10 +193,14 @@ namespace Com.VelneLia.AudioServer.IO
 
             byte[] buffer = new byte[count];
 
-            int bytes;
+            int bytes = 0;
             try
             {
-                bytes = this.Stream.Read(buffer, 0, count);
+                int read;
+                while (bytes < count && (read = this.Stream.Read(buffer, bytes, count - bytes)) > 0)
+                {
+                    bytes += read;
+                }
             }
             catch (Exception e)
             {
