@@ -619,11 +619,11 @@ namespace Com.VelneLia.AudioServer.Net
                     try
                     {
                         this.socket = this.Manage(socket);
-                        this.WakeEvent = new AutoResetEvent(false);
                         var x = new NetworkStream(socket, false) { ReadTimeout = Connection.WorkerContext.NetworkTimeout, WriteTimeout = Connection.WorkerContext.NetworkTimeout };
                         this.streamIn = this.Manage(x);
                         this.streamOut = this.Manage(new BufferedStream(x, socket.SendBufferSize));
                         this.Worker = this.Manage(new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true });
+                        this.WakeEvent = new AutoResetEvent(false);
                     }
                     catch (AudioServerException)
                     {
