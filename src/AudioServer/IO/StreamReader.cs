@@ -5,7 +5,7 @@ using System.Text;
 namespace Com.VelneLia.AudioServer.IO
 {
     /// <summary>
-    /// Defines a wrapper for arbitrary streams to ease the burdern of reading
+    /// Defines a wrapper for arbitrary streams to ease the burden of reading
     /// application specific formatted data of interest to the <see
     /// cref="AudioServer"/>. Examples of such data are the headers and datum
     /// for bulk data transfers and track meta-data.
@@ -169,7 +169,7 @@ namespace Com.VelneLia.AudioServer.IO
         /// 
         /// <exception cref="AudioServerException">
         /// Exception thrown if <paramref name="count"/> is invalid, fewer bytes
-        /// than requested were read or there is an I/O error, a ready only
+        /// than requested were read or there is an I/O error, a read only
         /// stream has been set, or the wrapped stream has been closed prior to
         /// this call.
         /// </exception>

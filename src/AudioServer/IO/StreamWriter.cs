@@ -5,7 +5,7 @@ using System.Text;
 namespace Com.VelneLia.AudioServer.IO
 {
     /// <summary>
-    /// Defines a wrapper for arbitrary streams to ease the burdern of writing
+    /// Defines a wrapper for arbitrary streams to ease the burden of writing
     /// application specific formatted data of interest to the <see
     /// cref="AudioServer"/>. Examples of such data are the headers and datum
     /// for bulk data transfers and track meta-data.
@@ -134,7 +134,7 @@ namespace Com.VelneLia.AudioServer.IO
         /// Exception thrown if <paramref name="offset"/> or if the sum of
         /// <paramref name="offset"/> and <paramref name="length"/> are not
         /// valid in <paramref name="buffer"/>. Additionally an exception is
-        /// thrown if there is an I/O error, a ready only stream has been set, or
+        /// thrown if there is an I/O error, a read only stream has been set, or
         /// the wrapped stream has been closed prior to this call.
         /// </exception>
         /// 
@@ -198,7 +198,7 @@ namespace Com.VelneLia.AudioServer.IO
         /// 
         /// <exception cref="AudioServerException">
         /// Exception thrown if the string contains invalid ASCII characters or
-        /// there is an I/O error, a ready only stream has been set, or the
+        /// there is an I/O error, a read only stream has been set, or the
         /// wrapped stream has been closed prior to this call.
         /// </exception>
         /// 
@@ -239,7 +239,7 @@ namespace Com.VelneLia.AudioServer.IO
         /// </param>
         /// 
         /// <exception cref="AudioServerException">
-        /// Exception thrown if there is an I/O error, a ready only stream has
+        /// Exception thrown if there is an I/O error, a read only stream has
         /// been set, or the wrapped stream has been closed prior to this call.
         /// </exception>
         /// 

@@ -4,7 +4,6 @@ namespace Com.VelneLia.AudioServer.Net
     using System.Collections.Generic;
     using System.IO;
     using System.Net.Sockets;
-    using System.Runtime.CompilerServices;
     using System.Threading;
     using System.ComponentModel;
     using Data;
@@ -23,18 +22,14 @@ namespace Com.VelneLia.AudioServer.Net
         private AutoResetEvent wakeEvent;
         private readonly BackgroundWorker worker;
         private int jobCount;
-        private event EventHandler IdChangedEvent;
-        private event EventHandler StateChangedEvent;
-        private event EventHandler StatusChangedEvent;
-        private event EventHandler<ProgressEventArgs> TransferEvent;
 
-        public event EventHandler IdChanged { [MethodImpl(MethodImplOptions.Synchronized)] add { this.IdChangedEvent += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { this.IdChangedEvent -= value; } }
+        public event EventHandler IdChanged;
 
-        public event EventHandler StateChanged { [MethodImpl(MethodImplOptions.Synchronized)] add { this.StateChangedEvent += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { this.StateChangedEvent -= value; } }
+        public event EventHandler StateChanged;
 
-        public event EventHandler StatusChanged { [MethodImpl(MethodImplOptions.Synchronized)] add { this.StatusChangedEvent += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { this.StatusChangedEvent -= value; } }
+        public event EventHandler StatusChanged;
 
-        public event EventHandler<ProgressEventArgs> Transfer { [MethodImpl(MethodImplOptions.Synchronized)] add { this.TransferEvent += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { this.TransferEvent -= value; } }
+        public event EventHandler<ProgressEventArgs> Transfer;
 
         public Connection(Manifest manifest, Socket socket)
         {
@@ -42,9 +37,9 @@ namespace Com.VelneLia.AudioServer.Net
             {
                 if (manifest == null) { throw new ArgumentNullException("manifest"); }
                 if (socket == null) { throw new ArgumentNullException("socket"); }
-                this.id.ValueChanged += (o, e) => Program.Dispatch(this.IdChangedEvent, this);
-                this.state.ValueChanged += (o, e) => Program.Dispatch(this.StateChangedEvent, this);
-                this.status.ValueChanged += (o, e) => Program.Dispatch(this.StatusChangedEvent, this);
+                this.id.ValueChanged += (o, e) => Program.Dispatch(this.IdChanged, this);
+                this.state.ValueChanged += (o, e) => Program.Dispatch(this.StateChanged, this);
+                this.status.ValueChanged += (o, e) => Program.Dispatch(this.StatusChanged, this);
                 this.manifest = manifest;
                 var context = new WorkerContext(socket);
                 context.Worker.DoWork += this.Worker_DoWork;
@@ -100,7 +95,7 @@ namespace Com.VelneLia.AudioServer.Net
 
         public bool IsStatusAvailable
         {
-            get { return (this.State == ConnectionState.Ready) && !((null == this.Status)); }
+            get { return (this.State == ConnectionState.Ready) && (this.Status != null); }
         }
 
         public bool IsTransactionProcessing
@@ -250,11 +245,6 @@ namespace Com.VelneLia.AudioServer.Net
                     this.completed.Clear();
                     Disposable.SafeDispose(ref this.joinEvent);
                     Disposable.SafeDispose(ref this.wakeEvent);
-                    if (this.joinEvent != null)
-                    {
-                        this.joinEvent.Close();
-                        this.joinEvent = null;
-                    }
                 }
             }
             base.Dispose(disposing);
@@ -268,7 +258,7 @@ namespace Com.VelneLia.AudioServer.Net
         private void OnWorkerReportedProgress(object sender, ProgressChangedEventArgs e)
         {
             this.ProcessJobProgress(e.UserState as JobProgress);
-            this.ProcessNetTransferProgress(e.UserState as UploadProgress);
+            this.ProcessUploadProgress(e.UserState as UploadProgress);
             this.ProcessStateProgress(e.UserState as StateProgress);
             this.ProcessStatusProgress(e.UserState as StatusProgress);
         }
@@ -291,7 +281,7 @@ namespace Com.VelneLia.AudioServer.Net
             }
         }
 
-        private void ProcessNetTransferProgress(UploadProgress progress)
+        private void ProcessUploadProgress(UploadProgress progress)
         {
             if (progress == null) { return; }
             this.TransferProgress = progress.Progress.Percent;
@@ -300,7 +290,7 @@ namespace Com.VelneLia.AudioServer.Net
                 progress.Progress.Cancel();
                 return;
             }
-            Program.Dispatch(this.TransferEvent, this, progress.Progress);
+            Program.Dispatch(this.Transfer, this, progress.Progress);
         }
 
         private void ProcessStateProgress(StateProgress progress)
@@ -325,9 +315,9 @@ namespace Com.VelneLia.AudioServer.Net
                 {
                     return false;
                 }
-                var resetDeviceTransaction = new ResetDeviceTransaction[1];
-                var errors = new AudioServerException[1];
-                EventHandler handle = (o, e) =>
+                ResetDeviceTransaction resetDeviceTransaction = null;
+                AudioServerException error = null;
+                EventHandler identifyDevice = (o, e) =>
                 {
                     try
                     {
@@ -336,14 +326,14 @@ namespace Com.VelneLia.AudioServer.Net
                         var devices = Program.Settings.Devices;
                         if (transaction.IsNewDevice || !Device.IsValidId(id))
                         {
-                            var idInteger = 101;
+                            var number = 101;
                             do
                             {
-                                id = string.Empty + idInteger++;
+                                id = string.Empty + number++;
                             }
                             while (devices.Contains(id));
                             Program.AddDevice(id);
-                            resetDeviceTransaction[0] = new ResetDeviceTransaction(id);
+                            resetDeviceTransaction = new ResetDeviceTransaction(id);
                         }
                         else
                         {
@@ -358,12 +348,12 @@ namespace Com.VelneLia.AudioServer.Net
                     catch (AudioServerException ex)
                     {
                         Thread.Sleep(500);
-                        errors[0] = new AudioServerException(ex.Message, ex);
+                        error = new AudioServerException(ex.Message, ex);
                     }
                 };
-                Program.Invoke(handle, this, EventArgs.Empty);
-                if (errors[0] != null) { throw errors[0]; }
-                if ((resetDeviceTransaction[0] != null) && !context.RunTransaction(resetDeviceTransaction[0]))
+                Program.Invoke(identifyDevice, this, EventArgs.Empty);
+                if (error != null) { throw error; }
+                if ((resetDeviceTransaction != null) && !context.RunTransaction(resetDeviceTransaction))
                 {
                     return false;
                 }
@@ -386,17 +376,17 @@ namespace Com.VelneLia.AudioServer.Net
         private void Worker_DoReadyState(WorkerContext context)
         {
             context.ReportProgress(new StateProgress(ConnectionState.Ready));
-            var statusTimestamp = DateTime.Now;
+            var nextStatusTime = DateTime.Now;
             while (!context.Worker.CancellationPending)
             {
                 var now = DateTime.Now;
-                if (now >= statusTimestamp)
+                if (now >= nextStatusTime)
                 {
                     do
                     {
-                        statusTimestamp += TimeSpan.FromSeconds(5.0);
+                        nextStatusTime += TimeSpan.FromSeconds(5.0);
                     }
-                    while (now >= statusTimestamp);
+                    while (now >= nextStatusTime);
                     using (var transaction = new StatusTransaction())
                     {
                         if (!context.RunTransaction(transaction))
@@ -407,19 +397,15 @@ namespace Com.VelneLia.AudioServer.Net
                         context.ReportProgress(new StatusProgress(status));
                         if (status.IsPlaying)
                         {
-                            var duration = status.Duration;
-                            duration -= status.Elapsed;
-                            if (now + duration < statusTimestamp)
+                            var remaining = status.Duration - status.Elapsed;
+                            if (now + remaining < nextStatusTime)
                             {
-                                statusTimestamp = now;
-                                statusTimestamp += duration;
-                                statusTimestamp += TimeSpan.FromSeconds(0.5);
+                                nextStatusTime = now + remaining + TimeSpan.FromSeconds(0.5);
                             }
                         }
                     }
                 }
-                var delta = statusTimestamp - now;
-                var milliseconds = Math.Min(delta.TotalMilliseconds, 500.0);
+                var milliseconds = Math.Min((nextStatusTime - now).TotalMilliseconds, 500.0);
                 context.WakeEvent.WaitOne((int)milliseconds, false);
                 if (context.IsSocketClosed)
                 {
@@ -446,26 +432,25 @@ namespace Com.VelneLia.AudioServer.Net
             context.ReportProgress(new StateProgress(ConnectionState.Transfer));
             var count = missingTracks.Count;
             var sizes = new List<float>(count);
-            var tracks = new List<string>(count);
+            var paths = new List<string>(count);
             var ids = new List<string>(count);
             var current = 0.0f;
             var total = 0.0f;
             foreach (var id in missingTracks)
             {
                 var track = this.manifest.Tracks.Find(id);
-                var extension = track.Extension;
-                var path = Settings.GetTrackPath(id, extension);
-                var trackData = new FileInfo(path);
-                sizes.Add(trackData.Length);
-                tracks.Add(path);
+                var path = Settings.GetTrackPath(id, track.Extension);
+                var file = new FileInfo(path);
+                sizes.Add(file.Length);
+                paths.Add(path);
                 ids.Add(track.Id);
-                total += trackData.Length;
+                total += file.Length;
             }
             for (var i = 0; i < count; ++i)
             {
-                var track = tracks[i];
+                var path = paths[i];
                 var id = ids[i];
-                using (var transaction = new TrackTransaction(id, track) { BufferSize = context.SendBufferSize })
+                using (var transaction = new TrackTransaction(id, path) { BufferSize = context.SendBufferSize })
                 {
                     var currentStart = current;
                     EventHandler<ProgressEventArgs> updateProgress = (o, e) =>
@@ -619,9 +604,9 @@ namespace Com.VelneLia.AudioServer.Net
                     try
                     {
                         this.socket = this.Manage(socket);
-                        var x = new NetworkStream(socket, false) { ReadTimeout = Connection.WorkerContext.NetworkTimeout, WriteTimeout = Connection.WorkerContext.NetworkTimeout };
-                        this.streamIn = this.Manage(x);
-                        this.streamOut = this.Manage(new BufferedStream(x, socket.SendBufferSize));
+                        var networkStream = new NetworkStream(socket, false) { ReadTimeout = NetworkTimeout, WriteTimeout = NetworkTimeout };
+                        this.streamIn = this.Manage(networkStream);
+                        this.streamOut = this.Manage(new BufferedStream(networkStream, socket.SendBufferSize));
                         this.Worker = this.Manage(new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true });
                         this.WakeEvent = new AutoResetEvent(false);
                     }

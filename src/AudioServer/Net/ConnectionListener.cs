@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Threading;
 
 namespace Com.VelneLia.AudioServer.Net
@@ -52,7 +51,7 @@ namespace Com.VelneLia.AudioServer.Net
         {
             SocketEventArgs e = new SocketEventArgs(socket);
 
-            Program.Dispatch(Connect, Connect, e);
+            Program.Dispatch(Connect, this, e);
         }
 
         private void Worker_DoWork(object sender, DoWorkEventArgs args)
@@ -88,14 +87,14 @@ namespace Com.VelneLia.AudioServer.Net
 
                     while (true)
                     {
-                        bool press = listener.Poll(1000000, SelectMode.SelectRead);
+                        bool pending = listener.Poll(1000000, SelectMode.SelectRead);
 
                         if (worker.CancellationPending)
                         {
                             break;
                         }
 
-                        if (press)
+                        if (pending)
                         {
                             Socket socket = listener.Accept();
                             worker.ReportProgress(0, socket);
