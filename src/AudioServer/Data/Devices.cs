@@ -5,22 +5,22 @@ using System.Xml;
 namespace Com.VelneLia.AudioServer.Data
 {
 	/// <summary>
-	/// A collection of <see cref="Device"/> objects. This class is designed to store Device and its subclasses objects in a list.
+	/// A collection of <see cref="Device"/> objects. This class is designed to store devices in a list.
 	/// This class implements <see cref="IEnumerable&lt;Device&gt;"/>.
 	/// </summary>
 	internal sealed class Devices : IEnumerable<Device>
 	{
 		/// <summary>
-		/// The underlying list of Device and its subclasses objects.
+		/// The underlying list of Device objects.
 		/// </summary>
 		private readonly List<Device> list = new List<Device>();
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="Devices"/> class with Device and its subclasses objects
+		/// Initializes a new instance of the <see cref="Devices"/> class with Device objects
 		/// loaded from the specified XML node.
 		/// </summary>
 		/// <param name="node">
-		/// The XML node that contains Device and its subclasses parameters.
+		/// The XML node that contains the devices' parameters.
 		/// </param>
 		/// <exception cref="ArgumentNullException">
 		/// The specified <paramref name="node"/> is null.
@@ -104,19 +104,19 @@ namespace Com.VelneLia.AudioServer.Data
 		/// <summary>
 		/// Determines whether the specified device ID is in the collection.
 		/// </summary>
-		/// <param name="deviceId">The ID of Device and its subclasses to locate in the collection.</param>
+		/// <param name="deviceId">The ID of the Device to locate in the collection.</param>
 		/// <returns>
 		/// true if a Device with the specified device ID is found in the collection; otherwise, false.
 		/// </returns>
 		public bool Contains(string deviceId)
 		{
-			return !(null == Find(deviceId));
+			return null != Find(deviceId);
 		}
 
 		/// <summary>
 		/// Searches for the Device with the specified deviceId and returns the Device if found.
 		/// </summary>
-		/// <param name="deviceId">The ID of Device and its subclasses to search for.</param>
+		/// <param name="deviceId">The ID of the Device to search for.</param>
 		/// <returns>
 		/// The Device with the specified deviceId if found; otherwise, null.
 		/// </returns>
@@ -134,7 +134,7 @@ namespace Com.VelneLia.AudioServer.Data
 		/// <summary>
 		/// Searches for the Device with the specified deviceId and returns the index of the first occurrence within the collection.
 		/// </summary>
-		/// <param name="deviceId">The ID of Device and its subclasses to search for.</param>
+		/// <param name="deviceId">The ID of the Device to search for.</param>
 		/// <returns>
 		/// The zero-based index of the first occurrence of the Device object with the specified deviceId if found; otherwise, -1.
 		/// </returns>

@@ -33,7 +33,7 @@ namespace Com.VelneLia.AudioServer.Data
         }
 
         /// <summary>
-        /// Contstructs an instance of the <see cref="Settings"/> class.
+        /// Constructs an instance of the <see cref="Settings"/> class.
         /// </summary>
         /// 
         public Settings()

@@ -29,9 +29,8 @@ namespace Com.VelneLia.AudioServer.Data
 
       Id = Xml.GetAttributeValue(node, "Id");
       Name = Xml.GetAttributeValue(node, "Name");
-      var trackNodes = Xml.Find(node, "Track");
 
-      foreach (XmlNode trackNode in trackNodes)
+      foreach (XmlNode trackNode in Xml.Find(node, "Track"))
       {
         list.Add(Xml.GetAttributeValue(trackNode, "Id"));
       }

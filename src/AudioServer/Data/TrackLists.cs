@@ -43,7 +43,7 @@ namespace Com.VelneLia.AudioServer.Data
       if (null == trackListId)
         throw new ArgumentNullException("trackListId");
       if(!TrackList.IsValidId(trackListId))
-        throw new AudioServerException("" + "The specified track list ID '" + trackListId + "' is invalid.");
+        throw new AudioServerException(string.Empty + "The specified track list ID '" + trackListId + "' is invalid.");
       for (int index = 0; index < list.Count; index++)
       {
         if (list[index].Id == trackListId)
@@ -76,9 +76,9 @@ namespace Com.VelneLia.AudioServer.Data
         throw new ArgumentNullException("stream");
       try
       {
-        using(IO.StreamWriter sw = new IO.StreamWriter(stream))
+        using(IO.StreamWriter writer = new IO.StreamWriter(stream))
         {
-          sw.Write(list.Count);
+          writer.Write(list.Count);
         }
         list.ForEach(delegate(TrackList trackList)
         {
@@ -123,7 +123,7 @@ namespace Com.VelneLia.AudioServer.Data
         for(int innerIndex = outerIndex + 1; innerIndex < list.Count; innerIndex++)
         {
           if(list[outerIndex].Id == list[innerIndex].Id)
-            throw new AudioServerException("" + "Two track lists have the same id '"  + list[outerIndex].Id + "'.");
+            throw new AudioServerException(string.Empty + "Two track lists have the same id '"  + list[outerIndex].Id + "'.");
         }
       }
     }

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using Com.VelneLia.AudioServer.IO;
 
 namespace Com.VelneLia.AudioServer.Data
 {

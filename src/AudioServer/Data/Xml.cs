@@ -110,7 +110,7 @@ namespace Com.VelneLia.AudioServer.Data
 			if ( node == null ) throw new ArgumentNullException( "node" );
 			XmlAttributeCollection attributes = node.Attributes;
 			if ( attributes == null ) throw new AudioServerException( "The node has no attributes collection." );
-			XmlAttribute attribute = node.Attributes[name];
+			XmlAttribute attribute = attributes[name];
 			if ( attribute == null ) throw new AudioServerException( string.Empty +
 				"The attributes collection does not contain an '" + name + "' attribute." );
 			return attribute.Value;

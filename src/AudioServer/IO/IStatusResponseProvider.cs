@@ -1,12 +1,12 @@
 namespace Com.VelneLia.AudioServer.IO
 {
 	/// <summary>
-	/// Provides a response status of any server command reception.
+	/// Provides the status response that a device sent back for a command.
 	/// </summary>
 	internal interface IStatusResponseProvider
 	{
 		/// <summary>
-		/// Gets the response status by its content.
+		/// Gets the status response.
 		/// </summary>
 		StatusResponse StatusResponse
 		{

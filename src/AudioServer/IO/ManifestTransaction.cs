@@ -14,7 +14,7 @@ namespace Com.VelneLia.AudioServer.IO
     #region Fields
 
     private readonly Manifest manifest;
-    private readonly List<string> list = new List<string>();
+    private readonly List<string> missingTracks = new List<string>();
 
     #endregion
 
@@ -30,7 +30,7 @@ namespace Com.VelneLia.AudioServer.IO
         }
 
         this.manifest = manifest;
-        MissingTracks = list.AsReadOnly();
+        MissingTracks = missingTracks.AsReadOnly();
       }
       catch
       {
@@ -55,7 +55,7 @@ namespace Com.VelneLia.AudioServer.IO
 
     protected override void Run()
     {
-      list.Clear();
+      missingTracks.Clear();
 
       using (var writer = NewWriter())
       {
@@ -103,13 +103,13 @@ namespace Com.VelneLia.AudioServer.IO
                   "The requested track ID '" + id + "' is not found in the manifest.");
               }
 
-              if (list.Contains(id))
+              if (missingTracks.Contains(id))
               {
                 throw new AudioServerException(string.Empty +
                   "The requested track ID '" + id + "' was sent multiple times.");
               }
 
-              list.Add(id);
+              missingTracks.Add(id);
             }
 
             reader.VerifyEndOfData();

@@ -51,9 +51,9 @@ namespace Com.VelneLia.AudioServer.IO {
             StatusResponse = null;
             using (StreamWriter writer = NewWriter()) {
                 using (MemoryStream stream = new MemoryStream()) {
-                    using (StreamWriter writer2 = new StreamWriter(stream)) {
-                        writer2.Write(trackListId);
-                        writer2.Write(trackId);
+                    using (StreamWriter dataWriter = new StreamWriter(stream)) {
+                        dataWriter.Write(trackListId);
+                        dataWriter.Write(trackId);
                     }
                     writer.WriteHeader("COPL", (int) stream.Length);
                     writer.Write(stream.ToArray());

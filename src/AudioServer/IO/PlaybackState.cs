@@ -1,7 +1,7 @@
 namespace Com.VelneLia.AudioServer.IO
 {
 	/// <summary>
-	/// Queries the state of playback.
+	/// Defines the state of playback.
 	/// </summary>
 	internal enum PlaybackState
 	{

@@ -157,9 +157,9 @@ namespace Com.VelneLia.AudioServer.IO
 				switch ( State )
 				{
 					case PlaybackState.Paused:
-						return (float)( 1d * Elapsed.TotalMilliseconds / Duration.TotalMilliseconds );
+						return (float)( Elapsed.TotalMilliseconds / Duration.TotalMilliseconds );
 					case PlaybackState.Playing:
-						return (float)( 1d * ElapsedEstimate.TotalMilliseconds / Duration.TotalMilliseconds );
+						return (float)( ElapsedEstimate.TotalMilliseconds / Duration.TotalMilliseconds );
 					default:
 						return 0f;
 				}
@@ -199,11 +199,11 @@ namespace Com.VelneLia.AudioServer.IO
 			int elapsedMs = reader.ReadInt32();
 			if ( elapsedMs < 0 ) throw new AudioServerException( string.Empty +
 				"The playback position (" + elapsedMs + ") is invalid." );
-			Elapsed = TimeSpan.FromMilliseconds( (double)elapsedMs );
+			Elapsed = TimeSpan.FromMilliseconds( elapsedMs );
 			int durationMs = reader.ReadInt32();
 			if ( durationMs < 0 ) throw new AudioServerException( string.Empty +
 				"The track duration (" + durationMs + ") is invalid." );
-			Duration = TimeSpan.FromMilliseconds( (double)durationMs );
+			Duration = TimeSpan.FromMilliseconds( durationMs );
 			if ( Elapsed > Duration ) throw new AudioServerException( string.Empty +
 				"The playback position (" + elapsedMs + ") is larger than the track duration (" + durationMs + ")." );
 			TrackId = reader.ReadString();
