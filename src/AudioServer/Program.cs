@@ -144,9 +144,7 @@ namespace Com.VelneLia.AudioServer {
 
             MessageBox.Show(
                 message, "Initialization Error",
-                MessageBoxButtons.OK, MessageBoxIcon.Error,
-                MessageBoxDefaultButton.Button1,
-                (MessageBoxOptions) 0
+                MessageBoxButtons.OK, MessageBoxIcon.Error
             );
             Application.Exit();
         }
@@ -269,12 +267,12 @@ namespace Com.VelneLia.AudioServer {
         private static void Terminate() {
             if (mainForm != null) {
                 mainForm.FormClosed -= new FormClosedEventHandler(OnMainFormClosed);
-                Disposable.SafeDispose<MainForm>(ref mainForm);
+                Disposable.SafeDispose(ref mainForm);
             }
-            Disposable.SafeDispose<DiscoveryListener>(ref discoveryListener);
+            Disposable.SafeDispose(ref discoveryListener);
             if (connectionListener != null) {
                 connectionListener.Connect -= new EventHandler<SocketEventArgs>(OnConnectionListenerConnect);
-                Disposable.SafeDispose<ConnectionListener>(ref connectionListener);
+                Disposable.SafeDispose(ref connectionListener);
             }
             if (Connections != null) {
                 Connections.ForEach(new Action<Connection>(FreezeConnection));

@@ -178,15 +178,15 @@ namespace Com.VelneLia.AudioServer
     void Delete()
     {
       string items = IsTrackSelected ? "audio file" : "lesson category";
-      string message = "" + "Are you sure you want to delete the " + items + ", \"" + SelectedNode.Text + "\"?";
-      DialogResult result = MessageBox.Show(this, message, "Are you sure?", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2, 0);
+      string message = string.Empty + "Are you sure you want to delete the " + items + ", \"" + SelectedNode.Text + "\"?";
+      DialogResult result = MessageBox.Show(this, message, "Are you sure?", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
       if (result == DialogResult.Yes)
       {
         if (IsTrackSelected)
         {
           TrackNode node = (TrackNode) SelectedNode;
           if(null == node.AudioBytes)
-            deletions.Add((TrackNode) SelectedNode);
+            deletions.Add(node);
         }
         else
         {

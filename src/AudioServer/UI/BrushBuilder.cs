@@ -20,11 +20,11 @@ namespace Com.VelneLia.AudioServer.UI
             brushProperties.Opacity = 1;
             brushProperties.Transform = Matrix3x2.Identity;
 
-            linearGradientBrushProperties.StartPoint = Point.Empty;
+            linearGradientBrushProperties.StartPoint = PointF.Empty;
             linearGradientBrushProperties.EndPoint = new PointF(1, 1);
         }
 
-        #region Guts
+        #region Properties
 
         public ExtendMode ExtendMode { get; set; }
 

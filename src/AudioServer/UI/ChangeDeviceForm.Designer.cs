@@ -51,12 +51,6 @@ namespace Com.VelneLia.AudioServer.UI
             if (disposing)
             {
                 Disposable.SafeDispose(ref components);
-
-                if (components != null)
-                {
-                    components.Dispose();
-                    components = null;
-                }
             }
 
             base.Dispose(disposing);
@@ -79,7 +73,7 @@ namespace Com.VelneLia.AudioServer.UI
             PictureBox warningBox = new PictureBox();
             Panel divider1Panel = new Panel();
             Panel divider2Panel = new Panel();
-            System.Windows.Forms.Label valueLabel = new System.Windows.Forms.Label();
+            System.Windows.Forms.Label deviceLabel = new System.Windows.Forms.Label();
             
             ((System.ComponentModel.ISupportInitialize)(warningBox)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)
@@ -155,12 +149,12 @@ namespace Com.VelneLia.AudioServer.UI
             // 
             // deviceLabel
             // 
-            valueLabel.AutoSize = true;
-            valueLabel.Location = new System.Drawing.Point(120, 114);
-            valueLabel.Name = "deviceLabel";
-            valueLabel.Size = new System.Drawing.Size(83, 13);
-            valueLabel.TabIndex = 2;
-            valueLabel.Text = "New Device ID:";
+            deviceLabel.AutoSize = true;
+            deviceLabel.Location = new System.Drawing.Point(120, 114);
+            deviceLabel.Name = "deviceLabel";
+            deviceLabel.Size = new System.Drawing.Size(83, 13);
+            deviceLabel.TabIndex = 2;
+            deviceLabel.Text = "New Device ID:";
             // 
             // valueUpDown
             // 
@@ -192,7 +186,7 @@ namespace Com.VelneLia.AudioServer.UI
             this.CancelButton = cancelButton;
             this.ClientSize = new System.Drawing.Size(371, 219);
             this.Controls.Add(this.valueUpDown);
-            this.Controls.Add(valueLabel);
+            this.Controls.Add(deviceLabel);
             this.Controls.Add(divider2Panel);
             this.Controls.Add(divider1Panel);
             this.Controls.Add(this.titleLabel);

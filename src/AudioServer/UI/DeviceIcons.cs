@@ -1,7 +1,6 @@
 namespace Com.VelneLia.AudioServer.UI
 {
     using System;
-    using System.Runtime.CompilerServices;
     using System.Collections.Generic;
     using System.Drawing;
     using SlimDX.Direct2D;
@@ -12,9 +11,8 @@ namespace Com.VelneLia.AudioServer.UI
         private readonly Devices devices;
         private readonly Dictionary<string, DeviceIcon> map;
         private readonly List<DeviceIcon> list;
-        private event EventHandler<DeviceEventArgs> UserSelectedEvent;
 
-        public event EventHandler<DeviceEventArgs> UserSelected { [MethodImpl(MethodImplOptions.Synchronized)] add { this.UserSelectedEvent += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { this.UserSelectedEvent -= value; } }
+        public event EventHandler<DeviceEventArgs> UserSelected;
 
         public DeviceIcons(RenderTarget target) : base(target)
         {
@@ -23,7 +21,7 @@ namespace Com.VelneLia.AudioServer.UI
                 this.map = new Dictionary<string, DeviceIcon>();
                 this.list = new List<DeviceIcon>();
                 this.devices = Program.Settings.Devices;
-                this.devices.ForEach(i => this.AddDevice(i.Id));
+                this.devices.ForEach(device => this.AddDevice(device.Id));
             }
             catch
             {
@@ -92,7 +90,7 @@ namespace Com.VelneLia.AudioServer.UI
 
         private void DeviceIcon_UserSelected(object sender, DeviceEventArgs args)
         {
-            Program.Dispatch(this.UserSelectedEvent, sender, args);
+            Program.Dispatch(this.UserSelected, sender, args);
         }
     }
 }

@@ -77,7 +77,7 @@ namespace Com.VelneLia.AudioServer.UI
         bitmapStop = ManageBitmap(Resources.Stop);
         bitmapWarning = ManageBitmap(Resources.Warning);
         brushBlack = ManageBrush(32, 32, 32);
-        brushLink = ManageBrush((SlimDX.Color4)Color.FromArgb(0, 82, 156));
+        brushLink = ManageBrush(0, 82, 156);
         brushPanelBorder = ManageBrush(32, 32, 32);
         textFormatLabel = ManageFormat(18f);
         textFormatLink = ManageFormat(18f, FontWeight.Regular, SlimDX.DirectWrite.FontStyle.Italic);
@@ -94,14 +94,14 @@ namespace Com.VelneLia.AudioServer.UI
         widgetTitle = Add(new Widget(target));
         widgetTitle.IsTouchEnabled = true;
         widgetTitle.Render += OnRenderTitleWidget;
-        widgetTitle.TouchDown += (a, b) => ShowChangeTitleDialog();
+        widgetTitle.TouchDown += (sender, e) => ShowChangeDeviceIdDialog();
         widgetForget = Add(new Widget(target));
         widgetForget.IsTouchEnabled = true;
         widgetForget.Render += OnRenderForgetWidget;
-        widgetForget.TouchDown += (a, b) => Program.RemoveDevice(DeviceId);
+        widgetForget.TouchDown += (sender, e) => Program.RemoveDevice(DeviceId);
         widgetStop = Add(new Widget(target));
         widgetStop.Render += OnRenderStopWidget;
-        widgetStop.TouchDown += (a, b) =>
+        widgetStop.TouchDown += (sender, e) =>
         {
           var connection = Program.Connections.Find(DeviceId);
 
@@ -114,7 +114,7 @@ namespace Com.VelneLia.AudioServer.UI
         };
         widgetPause = Add(new Widget(target));
         widgetPause.Render += OnRenderPauseWidget;
-        widgetPause.TouchDown += (a, b) =>
+        widgetPause.TouchDown += (sender, e) =>
         {
           var connection = Program.Connections.Find(DeviceId);
 
@@ -127,7 +127,7 @@ namespace Com.VelneLia.AudioServer.UI
         };
         widgetResume = Add(new Widget(target));
         widgetResume.Render += OnRenderResumeWidget;
-        widgetResume.TouchDown += (a, b) =>
+        widgetResume.TouchDown += (sender, e) =>
         {
           var connection = Program.Connections.Find(DeviceId);
 
@@ -286,7 +286,7 @@ namespace Com.VelneLia.AudioServer.UI
         bounds.X = 20f;
         bounds.Y = 245f;
         bounds.Width = Width - 40f;
-        bounds.Height = 8f;
+        bounds.Height = ProgressBar.DefaultHeight;
         return bounds;
       }
     }
@@ -299,7 +299,7 @@ namespace Com.VelneLia.AudioServer.UI
         bounds.X = 20f;
         bounds.Y = 20f + 0.5f * Height;
         bounds.Width = Width - 40f;
-        bounds.Height = 8f;
+        bounds.Height = ProgressBar.DefaultHeight;
         return bounds;
       }
     }
@@ -472,7 +472,7 @@ namespace Com.VelneLia.AudioServer.UI
         absoluteLocation.Y += location.Y;
         var transform = Graphics.Target.Transform;
         float angle = (float)(DateTime.Now - connection.TransactionTime).TotalSeconds;
-        Graphics.Target.Transform *= SlimDX.Matrix3x2.Identity *
+        Graphics.Target.Transform *=
           SlimDX.Matrix3x2.Rotation(angle * 180f, absoluteLocation);
         {
           var destination = new PointF
@@ -669,7 +669,7 @@ namespace Com.VelneLia.AudioServer.UI
       Graphics.DrawBitmap(145f, top + 5f);
     }
 
-    private void ShowChangeTitleDialog()
+    private void ShowChangeDeviceIdDialog()
     {
       using (var changeWindow = new ChangeDeviceForm(DeviceId))
       {

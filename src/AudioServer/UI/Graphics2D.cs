@@ -158,7 +158,7 @@ namespace Com.VelneLia.AudioServer.UI
 		{
 			if ( Bitmap == null ) return;
 
-			SizeF source = Bitmap.Size;
+			SizeF sourceSize = Bitmap.Size;
 
 			float left = rectangle.Left;
 			float innerLeft = left + padding.Left;
@@ -169,22 +169,22 @@ namespace Com.VelneLia.AudioServer.UI
 			float bottom = rectangle.Bottom;
 			float innerBottom = bottom - padding.Bottom;
 
-			float innerLeft1 = 0f + padding.Left;
-			float innerRight2 = source.Width;
-			float innerRight1 = innerRight2 - padding.Right;
-			float innerTop1 = 0f + padding.Top;
-			float innerBottom2 = source.Height;
-			float innerBottom1 = innerBottom2 - padding.Bottom;
+			float sourceInnerLeft = padding.Left;
+			float sourceRight = sourceSize.Width;
+			float sourceInnerRight = sourceRight - padding.Right;
+			float sourceInnerTop = padding.Top;
+			float sourceBottom = sourceSize.Height;
+			float sourceInnerBottom = sourceBottom - padding.Bottom;
 
-			DrawBitmap( left, top, innerLeft, innerTop, 0f, 0f, innerLeft1, innerTop1 );
-			DrawBitmap( innerLeft, top, innerRight, innerTop, innerLeft1, 0f, innerRight1, innerTop1 );
-			DrawBitmap( innerRight, top, right, innerTop, innerRight1, 0f, innerRight2, innerTop1 );
-			DrawBitmap( left, innerTop, innerLeft, innerBottom, 0f, innerTop1, innerLeft1, innerBottom1 );
-			DrawBitmap( innerLeft, innerTop, innerRight, innerBottom, innerLeft1, innerTop1, innerRight1, innerBottom1 );
-			DrawBitmap( innerRight, innerTop, right, innerBottom, innerRight1, innerTop1, innerRight2, innerBottom1 );
-			DrawBitmap( left, innerBottom, innerLeft, bottom, 0f, innerBottom1, innerLeft1, innerBottom2 );
-			DrawBitmap( innerLeft, innerBottom, innerRight, bottom, innerLeft1, innerBottom1, innerRight1, innerBottom2 );
-			DrawBitmap( innerRight, innerBottom, right, bottom, innerRight1, innerBottom1, innerRight2, innerBottom2 );
+			DrawBitmap( left, top, innerLeft, innerTop, 0f, 0f, sourceInnerLeft, sourceInnerTop );
+			DrawBitmap( innerLeft, top, innerRight, innerTop, sourceInnerLeft, 0f, sourceInnerRight, sourceInnerTop );
+			DrawBitmap( innerRight, top, right, innerTop, sourceInnerRight, 0f, sourceRight, sourceInnerTop );
+			DrawBitmap( left, innerTop, innerLeft, innerBottom, 0f, sourceInnerTop, sourceInnerLeft, sourceInnerBottom );
+			DrawBitmap( innerLeft, innerTop, innerRight, innerBottom, sourceInnerLeft, sourceInnerTop, sourceInnerRight, sourceInnerBottom );
+			DrawBitmap( innerRight, innerTop, right, innerBottom, sourceInnerRight, sourceInnerTop, sourceRight, sourceInnerBottom );
+			DrawBitmap( left, innerBottom, innerLeft, bottom, 0f, sourceInnerBottom, sourceInnerLeft, sourceBottom );
+			DrawBitmap( innerLeft, innerBottom, innerRight, bottom, sourceInnerLeft, sourceInnerBottom, sourceInnerRight, sourceBottom );
+			DrawBitmap( innerRight, innerBottom, right, bottom, sourceInnerRight, sourceInnerBottom, sourceRight, sourceBottom );
 		}
 		public void DrawText( RectangleF rectangle )
 		{

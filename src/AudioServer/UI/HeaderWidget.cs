@@ -14,8 +14,8 @@ namespace Com.VelneLia.AudioServer.UI
         private readonly SolidColorBrush brushIdentity;
         private readonly SolidColorBrush brushLine;
         private readonly TextFormat textFormatClock;
-        private readonly TextFormat textFormatIdentity1;
-        private readonly TextFormat textFormatIdentity2;
+        private readonly TextFormat textFormatIdentityTitle;
+        private readonly TextFormat textFormatIdentitySubtitle;
 
         public HeaderWidget(RenderTarget target) : base(target)
         {
@@ -28,8 +28,8 @@ namespace Com.VelneLia.AudioServer.UI
                 brushLine = ManageBrush(175, 208, 194);
                 textFormatClock = ManageFormat(18);
                 textFormatClock.TextAlignment = TextAlignment.Trailing;
-                textFormatIdentity1 = ManageFormat(28, FontWeight.Bold);
-                textFormatIdentity2 = ManageFormat(20);
+                textFormatIdentityTitle = ManageFormat(28, FontWeight.Bold);
+                textFormatIdentitySubtitle = ManageFormat(20);
                 ManageTimer(1000, Invalidator);
             }
             catch
@@ -39,7 +39,7 @@ namespace Com.VelneLia.AudioServer.UI
             }
         }
 
-        private static String TimeText
+        private static string TimeText
         {
             get
             {
@@ -58,11 +58,11 @@ namespace Com.VelneLia.AudioServer.UI
             Graphics.Brush = brushIdentity;
 
             Graphics.Text = "Riverside Care";
-            Graphics.TextFormat = textFormatIdentity1;
+            Graphics.TextFormat = textFormatIdentityTitle;
             Graphics.DrawText(60, 10, Width - 60, 25);
 
             Graphics.Text = "Lakeview General Clinic";
-            Graphics.TextFormat = textFormatIdentity2;
+            Graphics.TextFormat = textFormatIdentitySubtitle;
             Graphics.DrawText(60, 35, Width - 60, 25);
 
             Graphics.Brush = brushClock;

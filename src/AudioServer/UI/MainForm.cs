@@ -150,18 +150,6 @@ namespace Com.VelneLia.AudioServer.UI
             {
                 Disposable.SafeDispose(ref this.components);
                 Disposable.SafeDispose(ref this.workspace);
-
-                if (this.components != null)
-                {
-                    this.components.Dispose();
-                    this.components = null;
-                }
-
-                if (this.workspace != null)
-                {
-                    this.workspace.Dispose();
-                    this.workspace = null;
-                }
             }
 
             base.Dispose(disposing);
@@ -185,7 +173,7 @@ namespace Com.VelneLia.AudioServer.UI
             // form on the screen so that the form doesn't resize when the shown
             // event is fired. Also, specifying a size takes the form out of the
             // default state so it must also be maximized.
-            this.ClientSize = new System.Drawing.Size(1280, 800);
+            this.ClientSize = new Size(1280, 800);
 
             Rectangle constraints = Screen.PrimaryScreen.WorkingArea;
             this.Size = new Size
@@ -205,10 +193,10 @@ namespace Com.VelneLia.AudioServer.UI
 
             // Create the device workspace on the form.
             this.workspace = new Workspace(this.Handle, this.ClientSize);
-            this.workspace.Invalidated += new EventHandler((a, b) =>
+            this.workspace.Invalidated += (sender, args) =>
             {
                 this.Invalidate();
-            });
+            };
         }
 
         /// <summary>

@@ -126,9 +126,8 @@ namespace Com.VelneLia.AudioServer.UI
                 this.IsWheelEnabled = true;
 
                 // Create the resources needed for drawing content.
-                this.brushBlack = this.ManageBrush((SlimDX.Color4)Color.Black);
-                this.brushTrack = this.ManageBrush(
-                    (SlimDX.Color4)Color.FromArgb(0x08, 0x52, 0x9C));
+                this.brushBlack = this.ManageBrush(Color.Black);
+                this.brushTrack = this.ManageBrush(0x08, 0x52, 0x9C);
 
                 this.textFormatTrackSelection = this.ManageFormat(18.0f,
                     FontWeight.Bold, FontStyle.Italic);
@@ -170,7 +169,7 @@ namespace Com.VelneLia.AudioServer.UI
                 int lines = 0;
 
                 // Count, adding 1 for each track list header.
-                this.manifest.TrackLists.ForEach(i => lines += 1 + i.Count);
+                this.manifest.TrackLists.ForEach(trackList => lines += 1 + trackList.Count);
 
                 return lines * ManifestTree.LineSpacing;
             }
@@ -416,9 +415,9 @@ namespace Com.VelneLia.AudioServer.UI
                     ManifestTree.LineSpacing);
 
                 this.Graphics.StrokeStyle = this.strokeStyle;
-                float height = y + 13.5f + (ManifestTree.LineSpacing *
+                float lineBottom = y + 13.5f + (ManifestTree.LineSpacing *
                     trackList.Count);
-                this.Graphics.DrawLine(4.5f, y + 13.5f, 4.5f, height);
+                this.Graphics.DrawLine(4.5f, y + 13.5f, 4.5f, lineBottom);
                 this.Graphics.StrokeStyle = null;
 
                 y += ManifestTree.LineSpacing;

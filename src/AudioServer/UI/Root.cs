@@ -70,7 +70,7 @@ namespace Com.VelneLia.AudioServer.UI
             }
         }
 
-        private RectangleF ListBoxBounds
+        private RectangleF DeviceIconsBounds
         {
             get { return RectangleF.FromLTRB(50, 113, 0.5f * Width - 25, Height - 50); }
         }
@@ -112,7 +112,7 @@ namespace Com.VelneLia.AudioServer.UI
 
             headerWidget.Bounds = HeaderBounds;
 
-            deviceIcons.Bounds = ListBoxBounds;
+            deviceIcons.Bounds = DeviceIconsBounds;
             deviceIcons.IsVisible = Program.Settings.Devices.Count > 0;
 
             if(null!=devicePanel)
@@ -136,7 +136,7 @@ namespace Com.VelneLia.AudioServer.UI
             Target.Transform *= Matrix3x2.Translation(0, Height);
             Target.FillGeometry(pathGeometry,brushWave);
 
-            Target.Transform *= Matrix3x2.Identity * Matrix3x2.Scale(-1, 1) * Matrix3x2.Translation(2560, 0);
+            Target.Transform *= Matrix3x2.Scale(-1, 1) * Matrix3x2.Translation(2560, 0);
             Target.FillGeometry(pathGeometry, brushWave);
 
             Target.Transform = saved;
